@@ -25,6 +25,19 @@ internal partial class Module1
 	internal static int ZeroIntValueB = 0;
 
 	/// <summary>
+	/// 1 while the tool is open for writing and reading.
+	/// </summary>
+	internal static int DeviceConnected;
+
+	internal static uint WriteHandleError;
+
+	internal static uint ReadHandleError;
+
+	internal static unsafe void* WriteHandle = (void*)(-1);
+
+	internal static unsafe void* ReadHandle = (void*)(-1);
+
+	/// <summary>
 	/// With CharSet.Unicode and no exact spelling, these names bind to the W exports of setupapi.
 	/// </summary>
 	[DllImport("setupapi.dll", EntryPoint = "SetupDiGetDeviceInterfaceDetail", CharSet = CharSet.Unicode)]
@@ -228,6 +241,14 @@ internal partial class Module1
 	}
 
 	/// <summary>
+	/// The block comes from this runtime's malloc, so ReleaseMemory can free it.
+	/// </summary>
+	internal unsafe static void* @new(uint size)
+	{
+		return malloc(size);
+	}
+
+	/// <summary>
 	/// Only the FILE pointer at offset 0 is stored. The stream must come from this runtime's fopen,
 	/// because CloseWriter hands it to the same runtime's fclose.
 	/// </summary>
@@ -407,6 +428,62 @@ internal partial class Module1
 	}
 
 	/// <summary>
+	/// Stores the id and body length in the record as little-endian 16-bit words and writes them.
+	/// The caller writes the body after it.
+	/// </summary>
+	internal unsafe static void WriteBiffRecord(miniexcel.BIFFRecord* record, miniexcel.LittleEndianWriter* pWriter, int id, int length)
+	{
+		byte* header = (byte*)record;
+		header[0] = (byte)id;
+		header[1] = (byte)(id >> 8);
+		header[2] = (byte)length;
+		header[3] = (byte)(length >> 8);
+		fwrite(record, 1u, 4u, *(_iobuf**)pWriter);
+	}
+
+	/// <summary>
+	/// Writes the workbook as a BIFF2 worksheet: BOF, one LABEL per text cell, then EOF. A LABEL
+	/// holds row and column as 16-bit words, the cell's attribute bytes 8 to 10, a length byte
+	/// and at most 255 characters.
+	/// </summary>
+	internal unsafe static void WriteWorkbook(miniexcel.CMiniExcel* workbook, miniexcel.LittleEndianWriter* pWriter)
+	{
+		miniexcel.BIFFRecord record;
+		byte* body = stackalloc byte[263];
+		// Version 2, and 0x0010 for a worksheet.
+		body[0] = 2;
+		body[2] = 16;
+		WriteBiffRecord(&record, pWriter, 9, 4);
+		fwrite(body, 1u, 4u, *(_iobuf**)pWriter);
+		byte* lastRow = *(byte**)((nint)workbook + sizeof(void*));
+		for (byte* row = *(byte**)workbook; row != lastRow; row += 4 * sizeof(void*))
+		{
+			byte* lastCell = *(byte**)(row + sizeof(void*));
+			for (byte* cell = *(byte**)row; cell != lastCell; cell += 32)
+			{
+				if (GetCellType((miniexcel.ExcelCell*)cell) == 2)
+				{
+					sbyte* text = GetCellText((miniexcel.ExcelCell*)cell);
+					uint length = Math.Min(strlen(text), 255u);
+					int rowIndex = GetRow((miniexcel.excelValueAttributes*)cell);
+					int columnIndex = GetColumn((miniexcel.excelValueAttributes*)cell);
+					body[0] = (byte)rowIndex;
+					body[1] = (byte)(rowIndex >> 8);
+					body[2] = (byte)columnIndex;
+					body[3] = (byte)(columnIndex >> 8);
+					CopyMemory(body + 4, cell + 8, 3u);
+					body[7] = (byte)length;
+					CopyMemory(body + 8, text, length);
+					WriteBiffRecord(&record, pWriter, 4, (int)(8 + length));
+					fwrite(body, 1u, 8 + length, *(_iobuf**)pWriter);
+				}
+			}
+		}
+		miniexcel.excelEOF eof;
+		WriteEndOfFile(&eof, pWriter);
+	}
+
+	/// <summary>
 	/// The type is 0 for empty, 1 for a number and 2 for text, as the setters below write it.
 	/// </summary>
 	internal unsafe static int GetCellType(miniexcel.ExcelCell* cell)
@@ -490,14 +567,70 @@ internal partial class Module1
 	}
 
 	/// <summary>
-	/// Three zero words mark an empty row list, which ReleaseSheets treats as nothing to free.
+	/// Three null pointer words mark an empty row list, which ReleaseSheets treats as nothing to
+	/// free. A row's cell list starts with the same three words.
 	/// </summary>
 	internal unsafe static miniexcel.CMiniExcel* InitializeWorkbook(miniexcel.CMiniExcel* workbook)
 	{
-		*(int*)workbook = 0;
-		*(int*)((nint)workbook + 4) = 0;
-		*(int*)((nint)workbook + 8) = 0;
+		*(void**)workbook = null;
+		*(void**)((nint)workbook + sizeof(void*)) = null;
+		*(void**)((nint)workbook + 2 * sizeof(void*)) = null;
 		return workbook;
+	}
+
+	/// <summary>
+	/// Rows are kept dense: the row list grows to hold row, and that row's cell list to hold
+	/// column, each new cell knowing its place. The pointer holds only until the next call, which
+	/// may move the cells.
+	/// </summary>
+	internal unsafe static miniexcel.ExcelCell* GetExcelCell(miniexcel.CMiniExcel* workbook, uint row, uint column)
+	{
+		uint rowSize = (uint)(4 * sizeof(void*));
+		uint held = GrowList((byte*)workbook, row + 1, rowSize);
+		byte* rowRecord = *(byte**)workbook + row * rowSize;
+		for (byte* added = *(byte**)workbook + held * rowSize; added <= rowRecord; added += rowSize)
+		{
+			InitializeWorkbook((miniexcel.CMiniExcel*)added);
+		}
+		held = GrowList(rowRecord, column + 1, 32u);
+		byte* cells = *(byte**)rowRecord;
+		for (uint index = held; index <= column; index++)
+		{
+			miniexcel.ExcelCell* cell = InitializeCell((miniexcel.ExcelCell*)(cells + index * 32));
+			SetRow((miniexcel.excelValueAttributes*)cell, (int)row);
+			SetColumn((miniexcel.excelValueAttributes*)cell, (int)index);
+		}
+		return (miniexcel.ExcelCell*)(cells + column * 32);
+	}
+
+	/// <summary>
+	/// Makes a first/last/end list hold at least count items of size bytes, moving it to a block
+	/// twice as large when it is full. Returns how many it held before, for the caller to set up.
+	/// </summary>
+	internal unsafe static uint GrowList(byte* list, uint count, uint size)
+	{
+		byte* first = *(byte**)list;
+		uint held = (uint)((*(byte**)(list + sizeof(void*)) - first) / size);
+		if (count <= held)
+		{
+			return held;
+		}
+		uint capacity = (uint)((*(byte**)(list + 2 * sizeof(void*)) - first) / size);
+		if (count > capacity)
+		{
+			capacity = Math.Max(count, capacity * 2);
+			byte* block = (byte*)@new(capacity * size);
+			if (first != null)
+			{
+				CopyMemory(block, first, held * size);
+				ReleaseMemory(first);
+			}
+			first = block;
+			*(byte**)list = first;
+			*(byte**)(list + 2 * sizeof(void*)) = first + capacity * size;
+		}
+		*(byte**)(list + sizeof(void*)) = first + count * size;
+		return held;
 	}
 
 	internal unsafe static void ReleaseWorkbook(miniexcel.CMiniExcel* workbook)
@@ -509,24 +642,22 @@ internal partial class Module1
 	internal unsafe static void ReleaseSheets(byte* sheets)
 	{
 		byte* first = *(byte**)sheets;
-		// Pointers are read and cleared as 4-byte words at offsets 0, 4 and 8, so this layout only
-		// holds in a 32-bit process. Clearing all three words afterwards turns a second call into
-		// a no-op through this null check.
+		// Pointers are read and cleared as pointer-size words at word offsets 0, 1 and 2.
+		// Clearing all three words afterwards turns a second call into a no-op through this null
+		// check.
 		if (first != null)
 		{
-			byte* last = *(byte**)(sheets + 4);
-			// Each row record is 16 bytes and starts with its first and last cell pointers. Every
-			// row's cells are freed before the block holding the rows, because the rows live
-			// inside that block.
-			for (byte* row = first; row != last; row += 16)
+			byte* last = *(byte**)(sheets + sizeof(void*));
+			// Each row record is four pointer words and starts with its first and last cell
+			// pointers. Every row's cells are freed before the block holding the rows, because the
+			// rows live inside that block.
+			for (byte* row = first; row != last; row += 4 * sizeof(void*))
 			{
 				ReleaseRow(row);
 			}
 			ReleaseMemory(first);
 		}
-		*(int*)sheets = 0;
-		*(int*)(sheets + 4) = 0;
-		*(int*)(sheets + 8) = 0;
+		InitializeWorkbook((miniexcel.CMiniExcel*)sheets);
 	}
 
 	internal unsafe static void ReleaseRow(byte* row)
@@ -534,7 +665,7 @@ internal partial class Module1
 		byte* first = *(byte**)row;
 		if (first != null)
 		{
-			byte* last = *(byte**)(row + 4);
+			byte* last = *(byte**)(row + sizeof(void*));
 			for (byte* cell = first; cell != last; cell += 32)
 			{
 				// Cells are 32 bytes with the owned text pointer at offset 12, as in ExcelCell.
@@ -547,8 +678,6 @@ internal partial class Module1
 			}
 			ReleaseMemory(first);
 		}
-		*(int*)row = 0;
-		*(int*)(row + 4) = 0;
-		*(int*)(row + 8) = 0;
+		InitializeWorkbook((miniexcel.CMiniExcel*)row);
 	}
 }

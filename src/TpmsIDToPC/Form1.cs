@@ -75,6 +75,40 @@ namespace TpmsIDToPC
 		private ToolStripButton Text_Button;
 		private ToolStripSeparator toolStripSeparator4;
 		private Datalog datalog;
+		// The hardware ID that SetupDi reports for the tool, up to its PID.
+		private const string toolHardwareId = "HID\\VID_04D8&PID_003F";
+
+		public unsafe Form1()
+		{
+			InitializeComponent();
+			// Five wheels, one vehicle and one customer row, the shapes of a datalog record.
+			dataGridView1.AllowUserToAddRows = false;
+			dataGridView2.AllowUserToAddRows = false;
+			dataGridView1.Rows.Add(5);
+			dataGridView2.Rows.Add();
+			dataGridView3.Rows.Add();
+			clearAutoFillTables();
+			data_ready_flags = 0u;
+			datalog_filename = "";
+			toolStripStatusLabel_Datalog.Visible = false;
+			toolStripDropDownButton_Datalog.Visible = false;
+			datalog = new Datalog(40);
+			DeviceRemoved();
+			string lan = Thread.CurrentThread.CurrentUICulture.TwoLetterISOLanguageName;
+			setUiLanguage((lan == "de" || lan == "it") ? lan : "en");
+			Guid hidClass = new Guid("4d1e55b2-f16f-11cf-88cb-001111000030");
+			Module1.DeviceClassGuid = *(_GUID*)&hidClass;
+			// DEV_BROADCAST_DEVICEINTERFACE: its size, type 5 (device interface), a reserved word and
+			// the class GUID.
+			int* filter = stackalloc int[8];
+			filter[0] = 32;
+			filter[1] = 5;
+			*(_GUID*)(filter + 3) = Module1.DeviceClassGuid;
+			Module1.RegisterDeviceNotificationUM(Handle.ToPointer(), filter, 0u);
+			// A tool plugged in before the start is found as on an arrival.
+			Message arrival = Message.Create(Handle, 0x0219, (IntPtr)0x8000, IntPtr.Zero);
+			MyCallBackOnWM_DEVICECHANGE(ref arrival);
+		}
 
 		protected void InitializeComponent()
 		{
@@ -505,11 +539,11 @@ namespace TpmsIDToPC
 					// pointer lands on the wide-character device path. 0x40000000 asks for write
 					// access, share mode 3 allows shared read and write, and creation mode 3 opens
 					// an existing device.
-					Module1.CreateFileW((char*)((byte*)Module1.DeviceDetailBuffer + 4), 0x40000000u, 3u, null, 3u, 0u, null);
+					Module1.WriteHandle = Module1.CreateFileW((char*)((byte*)Module1.DeviceDetailBuffer + 4), 0x40000000u, 3u, null, 3u, 0u, null);
 					// The error code is read straight after each open, before the next call can
 					// replace it.
 					Module1.WriteHandleError = (uint)Marshal.GetLastWin32Error();
-					Module1.CreateFileW((char*)((byte*)Module1.DeviceDetailBuffer + 4), 0x80000000u, 3u, null, 3u, 0u, null);
+					Module1.ReadHandle = Module1.CreateFileW((char*)((byte*)Module1.DeviceDetailBuffer + 4), 0x80000000u, 3u, null, 3u, 0u, null);
 					Module1.ReadHandleError = (uint)Marshal.GetLastWin32Error();
 					// The device counts as attached only if both the write open and the read open
 					// reported no error.
@@ -529,9 +563,54 @@ namespace TpmsIDToPC
 			{
 				Module1.DeviceConnected = 0;
 				DeviceRemoved();
-				Module1.CloseHandle((void*)(-1));
-				Module1.CloseHandle((void*)(-1));
+				Module1.CloseHandle(Module1.WriteHandle);
+				Module1.CloseHandle(Module1.ReadHandle);
+				// Cleared so that a later removal event closes nothing twice.
+				Module1.WriteHandle = Module1.ReadHandle = (void*)(-1);
 			}
+		}
+
+		/// <summary>
+		/// Walks the present HID devices for the tool's hardware ID and leaves its device path in
+		/// DeviceDetailBuffer, grown to the size that SetupDi asks for.
+		/// </summary>
+		private unsafe bool TryToFindHIDDeviceFromVIDPID()
+		{
+			bool found = false;
+			_GUID classGuid = Module1.DeviceClassGuid;
+			// 0x12 is DIGCF_PRESENT | DIGCF_DEVICEINTERFACE.
+			void* deviceInfoSet = Module1.SetupDiGetClassDevsUM(&classGuid, null, null, 0x12u);
+			if (deviceInfoSet == (void*)(-1))
+			{
+				return false;
+			}
+			_SP_DEVINFO_DATA deviceInfo = new _SP_DEVINFO_DATA();
+			deviceInfo.cbSize = (uint)sizeof(_SP_DEVINFO_DATA);
+			_SP_DEVICE_INTERFACE_DATA interfaceData = new _SP_DEVICE_INTERFACE_DATA();
+			interfaceData.cbSize = (uint)sizeof(_SP_DEVICE_INTERFACE_DATA);
+			byte* hardwareId = stackalloc byte[512];
+			uint size = 0u;
+			fixed (char* toolId = toolHardwareId)
+			{
+				for (uint index = 0u; !found && Module1.SetupDiEnumDeviceInfoUM(deviceInfoSet, index, &deviceInfo) != 0; index++)
+				{
+					// SPDRP_HARDWAREID (1) is a UTF-16 multi-string, the most specific ID first.
+					if (Module1.SetupDiGetDeviceRegistryPropertyUM(deviceInfoSet, &deviceInfo, 1u, null, hardwareId, 512u, &size) == 0
+						|| Module1.CompareWideStringBounded((char*)hardwareId, toolId, (uint)toolHardwareId.Length) != 0
+						|| Module1.SetupDiEnumDeviceInterfacesUM(deviceInfoSet, &deviceInfo, &classGuid, 0u, &interfaceData) == 0)
+					{
+						continue;
+					}
+					// The first call only asks for the size of the detail data.
+					Module1.SetupDiGetDeviceInterfaceDetailUM(deviceInfoSet, &interfaceData, null, 0u, &size, null);
+					Module1.ReleaseMemory(Module1.DeviceDetailBuffer);
+					Module1.DeviceDetailBuffer = (_SP_DEVICE_INTERFACE_DETAIL_DATA_W*)Module1.@new(size);
+					Module1.DeviceDetailBuffer->cbSize = (uint)sizeof(_SP_DEVICE_INTERFACE_DETAIL_DATA_W);
+					found = Module1.SetupDiGetDeviceInterfaceDetailUM(deviceInfoSet, &interfaceData, Module1.DeviceDetailBuffer, size, null, null) != 0;
+				}
+			}
+			Module1.SetupDiDestroyDeviceInfoListUM(deviceInfoSet);
+			return found;
 		}
 
 		/// <summary>
@@ -600,6 +679,82 @@ namespace TpmsIDToPC
 			while (current != ',');
 			*lptoken = 0;
 			return lpsentence + 1;
+		}
+
+		/// <summary>
+		/// Asks the tool for its next sentence: one output report (id 0, then the request byte) and
+		/// the input report that answers it, with a NUL-terminated "$KIND,field,...*" from byte 1 on,
+		/// empty when the tool has nothing new.
+		/// </summary>
+		private unsafe void timer1_Tick(object sender, EventArgs e)
+		{
+			try
+			{
+				byte* report = stackalloc byte[66];
+				sbyte* token = stackalloc sbyte[66];
+				uint count = 0u;
+				report[1] = 1;
+				if (Module1.WriteFile(Module1.WriteHandle, report, 65u, &count, null) == 0
+					|| Module1.ReadFile(Module1.ReadHandle, report, 65u, &count, null) == 0)
+				{
+					return;
+				}
+				List<string> fields = new List<string>();
+				for (sbyte* sentence = getgpsnexttoken((sbyte*)report + 1, token); sentence != null; sentence = getgpsnexttoken(sentence, token))
+				{
+					fields.Add(new string(token));
+				}
+				// Fields that a sentence leaves out read as empty.
+				while (fields.Count < 9)
+				{
+					fields.Add("");
+				}
+				switch (fields[0])
+				{
+					case "$LOG":
+						datalog_filename = fields[1];
+						toolStripStatusLabel_Datalog.Visible = true;
+						toolStripDropDownButton_Datalog.Visible = true;
+						break;
+					case "$DATE":
+						SDate = fields[1];
+						dataGridView2.Rows[0].Cells[0].Value = SDate;
+						data_ready_flags |= 64u;
+						break;
+					case "$CAR":
+						SMake = fields[1];
+						SModel = fields[2];
+						SYear = fields[3];
+						dataGridView2.Rows[0].Cells[1].Value = SMake;
+						dataGridView2.Rows[0].Cells[2].Value = SModel;
+						dataGridView2.Rows[0].Cells[3].Value = SYear;
+						dataGridView2.Rows[0].Cells[4].Value = fields[4];
+						data_ready_flags |= 32u;
+						break;
+					case "$TIRE":
+						int tire = int.Parse(fields[1]);
+						string[] wheels = { "LF", "RF", "RR", "LR", "SP" };
+						dataGridView1.Rows[tire - 1].Cells[0].Value = getLanguagePackString(wheels[tire - 1]) + "(" + tire + ")";
+						for (int column = 1; column < 8; column++)
+						{
+							dataGridView1.Rows[tire - 1].Cells[column].Value = fields[column + 1];
+						}
+						if (fields[3] == "")
+						{
+							showPressureNone(tire - 1);
+						}
+						data_ready_flags |= 1u << (tire - 1);
+						break;
+				}
+				if (IsAllDataReceived(data_ready_flags) && IsDatalogType())
+				{
+					datalog.Push(this);
+					data_ready_flags = 0u;
+				}
+			}
+			catch (Exception)
+			{
+			}
 		}
 
 		private void Text_Button_Click(object sender, EventArgs e)
@@ -786,6 +941,127 @@ namespace TpmsIDToPC
 		}
 
 		/// <summary>
+		/// Asks where to save the .xls. FilterIndex 1, or any unexpected value, is the landscape
+		/// layout and 2 the portrait one. Null when the user cancels.
+		/// </summary>
+		private SaveFileDialog showExcelSaveDialog()
+		{
+			SaveFileDialog dialog = new SaveFileDialog();
+			dialog.Filter = "Excel Landscape|*.xls|Excel Portrait|*.xls";
+			dialog.Title = getLanguagePackString("Save As Excel");
+			dialog.FilterIndex = 1;
+			dialog.RestoreDirectory = true;
+			dialog.FileName = getFilename();
+			if (dialog.ShowDialog() != DialogResult.OK)
+			{
+				return null;
+			}
+			setFilename(Path.GetFileNameWithoutExtension(dialog.FileName));
+			return dialog;
+		}
+
+		/// <summary>
+		/// Writes the filled workbook to fileName as a BIFF2 file, then releases it.
+		/// </summary>
+		private unsafe void writeExcelFile(string fileName, global::miniexcel.CMiniExcel* miniexcel)
+		{
+			IntPtr path = Marshal.StringToHGlobalAnsi(fileName);
+			IntPtr mode = Marshal.StringToHGlobalAnsi("wb");
+			_iobuf* file = Module1.fopen((sbyte*)path.ToPointer(), (sbyte*)mode.ToPointer());
+			Marshal.FreeHGlobal(path);
+			Marshal.FreeHGlobal(mode);
+			if (file != null)
+			{
+				global::miniexcel.LittleEndianWriter writer;
+				Module1.InitializeWriter(&writer, file);
+				Module1.WriteWorkbook(miniexcel, &writer);
+				Module1.CloseWriter(&writer);
+			}
+			Module1.ReleaseWorkbook(miniexcel);
+			if (file == null)
+			{
+				throw new IOException(fileName);
+			}
+		}
+
+		/// <summary>
+		/// Customer, vehicle and wheel table of the shown page, in the text export's order.
+		/// </summary>
+		private unsafe void saveCurrentPageToExcel()
+		{
+			try
+			{
+				SaveFileDialog dialog = showExcelSaveDialog();
+				if (dialog != null)
+				{
+					global::miniexcel.CMiniExcel workbook;
+					Module1.InitializeWorkbook(&workbook);
+					int xls_row = 0;
+					int xls_col = 0;
+					foreach (DataGridView dataGridView in new DataGridView[] { dataGridView3, dataGridView2, dataGridView1 })
+					{
+						if (dialog.FilterIndex == 2)
+						{
+							saveCurrentPageToExcel_Portrait(dataGridView, &workbook, &xls_row, &xls_col);
+						}
+						else
+						{
+							saveCurrentPageToExcel_Landscape(dataGridView, &workbook, &xls_row, &xls_col);
+						}
+					}
+					writeExcelFile(dialog.FileName, &workbook);
+				}
+			}
+			catch (Exception ex)
+			{
+				MessageBox.Show(ex.Message);
+			}
+		}
+
+		/// <summary>
+		/// Every logged record, each below the one before, with the customer-table edits of the shown
+		/// record kept first.
+		/// </summary>
+		private unsafe void saveDatalogToExcel()
+		{
+			try
+			{
+				SaveFileDialog dialog = showExcelSaveDialog();
+				if (dialog != null)
+				{
+					syncUserKeyInTable();
+					global::miniexcel.CMiniExcel workbook;
+					Module1.InitializeWorkbook(&workbook);
+					int xls_row = 0;
+					int xls_col = 0;
+					for (int index = 0; index < datalog.getCurrentNumberOfRecords(); index++)
+					{
+						Record record = datalog.records[index];
+						if (dialog.FilterIndex == 2)
+						{
+							saveDatalogToExcel_Portrait(record.table3, dataGridView3, &workbook, &xls_row, &xls_col);
+							saveDatalogToExcel_Portrait(record.table2, dataGridView2, &workbook, &xls_row, &xls_col);
+							saveDatalogToExcel_Portrait(record.table1, dataGridView1, &workbook, &xls_row, &xls_col);
+							setNextDatalogExcelPosition_Portrait(record.table1, &xls_row, &xls_col);
+						}
+						else
+						{
+							saveDatalogToExcel_Landscape(record.table3, dataGridView3, &workbook, &xls_row, &xls_col);
+							saveDatalogToExcel_Landscape(record.table2, dataGridView2, &workbook, &xls_row, &xls_col);
+							saveDatalogToExcel_Landscape(record.table1, dataGridView1, &workbook, &xls_row, &xls_col);
+							setNextDatalogExcelPosition_Landscape(record.table1, &xls_row, &xls_col);
+						}
+					}
+					writeExcelFile(dialog.FileName, &workbook);
+				}
+			}
+			catch (Exception ex)
+			{
+				MessageBox.Show(ex.Message);
+			}
+		}
+
+		/// <summary>
 		/// Transposed layout: headers run down one column starting at xls_row, and each table row
 		/// fills the next column to the right. Afterwards the row cursor moves past the block plus
 		/// one blank row and the column is restored. Eight columns starting at row 0 end with the
@@ -799,19 +1075,19 @@ namespace TpmsIDToPC
 				for (int column = 0; column < dataGridView.Columns.Count; column++)
 				{
 					sbyte* header = (sbyte*)Marshal.StringToHGlobalAnsi(dataGridView.Columns[column].HeaderText).ToPointer();
-					Module1.SetExcelCellText(Module1.GetExcelCell(miniexcel, (uint)(*xls_row + column), (uint)*xls_col), header);
-					Module1.SetExcelCellAlignment((global::miniexcel.excelValueAttributes*)Module1.GetExcelCell(miniexcel, (uint)(*xls_row + column), (uint)*xls_col), 2);
+					Module1.SetCellText(Module1.GetExcelCell(miniexcel, (uint)(*xls_row + column), (uint)*xls_col), header);
+					Module1.SetAlignment((global::miniexcel.excelValueAttributes*)Module1.GetExcelCell(miniexcel, (uint)(*xls_row + column), (uint)*xls_col), 2);
 					if (column == 0)
 					{
-						Module1.SetExcelCellBorder((global::miniexcel.excelValueAttributes*)Module1.GetExcelCell(miniexcel, (uint)*xls_row, (uint)*xls_col), 56);
+						Module1.SetBorder((global::miniexcel.excelValueAttributes*)Module1.GetExcelCell(miniexcel, (uint)*xls_row, (uint)*xls_col), 56);
 					}
 					else if (column == lastColumn)
 					{
-						Module1.SetExcelCellBorder((global::miniexcel.excelValueAttributes*)Module1.GetExcelCell(miniexcel, (uint)(*xls_row + column), (uint)*xls_col), 88);
+						Module1.SetBorder((global::miniexcel.excelValueAttributes*)Module1.GetExcelCell(miniexcel, (uint)(*xls_row + column), (uint)*xls_col), 88);
 					}
 					else
 					{
-						Module1.SetExcelCellBorder((global::miniexcel.excelValueAttributes*)Module1.GetExcelCell(miniexcel, (uint)(*xls_row + column), (uint)*xls_col), 24);
+						Module1.SetBorder((global::miniexcel.excelValueAttributes*)Module1.GetExcelCell(miniexcel, (uint)(*xls_row + column), (uint)*xls_col), 24);
 					}
 				}
 				*xls_col += 1;
@@ -820,7 +1096,7 @@ namespace TpmsIDToPC
 					for (int column = 0; column < table.GetLength(1); column++)
 					{
 						sbyte* value = (sbyte*)Marshal.StringToHGlobalAnsi(table[row, column]).ToPointer();
-						Module1.SetExcelCellText(Module1.GetExcelCell(miniexcel, (uint)(*xls_row + column), (uint)(*xls_col + row)), value);
+						Module1.SetCellText(Module1.GetExcelCell(miniexcel, (uint)(*xls_row + column), (uint)(*xls_col + row)), value);
 					}
 				}
 				*xls_row += table.GetLength(1) + 1;
@@ -845,19 +1121,19 @@ namespace TpmsIDToPC
 				for (int column = 0; column < dataGridView.Columns.Count; column++)
 				{
 					sbyte* header = (sbyte*)Marshal.StringToHGlobalAnsi(dataGridView.Columns[column].HeaderText).ToPointer();
-					Module1.SetExcelCellText(Module1.GetExcelCell(miniexcel, (uint)*xls_row, (uint)(*xls_col + column)), header);
-					Module1.SetExcelCellAlignment((global::miniexcel.excelValueAttributes*)Module1.GetExcelCell(miniexcel, (uint)*xls_row, (uint)(*xls_col + column)), 2);
+					Module1.SetCellText(Module1.GetExcelCell(miniexcel, (uint)*xls_row, (uint)(*xls_col + column)), header);
+					Module1.SetAlignment((global::miniexcel.excelValueAttributes*)Module1.GetExcelCell(miniexcel, (uint)*xls_row, (uint)(*xls_col + column)), 2);
 					if (column == 0)
 					{
-						Module1.SetExcelCellBorder((global::miniexcel.excelValueAttributes*)Module1.GetExcelCell(miniexcel, (uint)*xls_row, (uint)*xls_col), 104);
+						Module1.SetBorder((global::miniexcel.excelValueAttributes*)Module1.GetExcelCell(miniexcel, (uint)*xls_row, (uint)*xls_col), 104);
 					}
 					else if (column == lastColumn)
 					{
-						Module1.SetExcelCellBorder((global::miniexcel.excelValueAttributes*)Module1.GetExcelCell(miniexcel, (uint)*xls_row, (uint)(*xls_col + column)), 112);
+						Module1.SetBorder((global::miniexcel.excelValueAttributes*)Module1.GetExcelCell(miniexcel, (uint)*xls_row, (uint)(*xls_col + column)), 112);
 					}
 					else
 					{
-						Module1.SetExcelCellBorder((global::miniexcel.excelValueAttributes*)Module1.GetExcelCell(miniexcel, (uint)*xls_row, (uint)(*xls_col + column)), 96);
+						Module1.SetBorder((global::miniexcel.excelValueAttributes*)Module1.GetExcelCell(miniexcel, (uint)*xls_row, (uint)(*xls_col + column)), 96);
 					}
 				}
 				*xls_row += 1;
@@ -866,7 +1142,7 @@ namespace TpmsIDToPC
 					for (int column = 0; column < table.GetLength(1); column++)
 					{
 						sbyte* value = (sbyte*)Marshal.StringToHGlobalAnsi(table[row, column]).ToPointer();
-						Module1.SetExcelCellText(Module1.GetExcelCell(miniexcel, (uint)(*xls_row + row), (uint)(*xls_col + column)), value);
+						Module1.SetCellText(Module1.GetExcelCell(miniexcel, (uint)(*xls_row + row), (uint)(*xls_col + column)), value);
 					}
 				}
 				*xls_row -= 1;
@@ -916,19 +1192,19 @@ namespace TpmsIDToPC
 				for (int column = 0; column < dataGridView.Columns.Count; column++)
 				{
 					sbyte* header = (sbyte*)Marshal.StringToHGlobalAnsi(dataGridView.Columns[column].HeaderText).ToPointer();
-					Module1.SetExcelCellText(Module1.GetExcelCell(miniexcel, (uint)(*xls_row + column), (uint)*xls_col), header);
-					Module1.SetExcelCellAlignment((global::miniexcel.excelValueAttributes*)Module1.GetExcelCell(miniexcel, (uint)(*xls_row + column), (uint)*xls_col), 2);
+					Module1.SetCellText(Module1.GetExcelCell(miniexcel, (uint)(*xls_row + column), (uint)*xls_col), header);
+					Module1.SetAlignment((global::miniexcel.excelValueAttributes*)Module1.GetExcelCell(miniexcel, (uint)(*xls_row + column), (uint)*xls_col), 2);
 					if (column == 0)
 					{
-						Module1.SetExcelCellBorder((global::miniexcel.excelValueAttributes*)Module1.GetExcelCell(miniexcel, (uint)*xls_row, (uint)*xls_col), 56);
+						Module1.SetBorder((global::miniexcel.excelValueAttributes*)Module1.GetExcelCell(miniexcel, (uint)*xls_row, (uint)*xls_col), 56);
 					}
 					else if (column == lastColumn)
 					{
-						Module1.SetExcelCellBorder((global::miniexcel.excelValueAttributes*)Module1.GetExcelCell(miniexcel, (uint)(*xls_row + column), (uint)*xls_col), 88);
+						Module1.SetBorder((global::miniexcel.excelValueAttributes*)Module1.GetExcelCell(miniexcel, (uint)(*xls_row + column), (uint)*xls_col), 88);
 					}
 					else
 					{
-						Module1.SetExcelCellBorder((global::miniexcel.excelValueAttributes*)Module1.GetExcelCell(miniexcel, (uint)(*xls_row + column), (uint)*xls_col), 24);
+						Module1.SetBorder((global::miniexcel.excelValueAttributes*)Module1.GetExcelCell(miniexcel, (uint)(*xls_row + column), (uint)*xls_col), 24);
 					}
 				}
 				*xls_col += 1;
@@ -937,7 +1213,7 @@ namespace TpmsIDToPC
 					for (int column = 0; column < dataGridView.Columns.Count; column++)
 					{
 						sbyte* value = (sbyte*)Marshal.StringToHGlobalAnsi(dataGridView.Rows[row].Cells[column].FormattedValue.ToString()).ToPointer();
-						Module1.SetExcelCellText(Module1.GetExcelCell(miniexcel, (uint)(*xls_row + column), (uint)(*xls_col + row)), value);
+						Module1.SetCellText(Module1.GetExcelCell(miniexcel, (uint)(*xls_row + column), (uint)(*xls_col + row)), value);
 					}
 				}
 				*xls_row += dataGridView.Columns.Count + 1;
@@ -961,19 +1237,19 @@ namespace TpmsIDToPC
 				for (int column = 0; column < dataGridView.Columns.Count; column++)
 				{
 					sbyte* header = (sbyte*)Marshal.StringToHGlobalAnsi(dataGridView.Columns[column].HeaderText).ToPointer();
-					Module1.SetExcelCellText(Module1.GetExcelCell(miniexcel, (uint)*xls_row, (uint)(*xls_col + column)), header);
-					Module1.SetExcelCellAlignment((global::miniexcel.excelValueAttributes*)Module1.GetExcelCell(miniexcel, (uint)*xls_row, (uint)(*xls_col + column)), 2);
+					Module1.SetCellText(Module1.GetExcelCell(miniexcel, (uint)*xls_row, (uint)(*xls_col + column)), header);
+					Module1.SetAlignment((global::miniexcel.excelValueAttributes*)Module1.GetExcelCell(miniexcel, (uint)*xls_row, (uint)(*xls_col + column)), 2);
 					if (column == 0)
 					{
-						Module1.SetExcelCellBorder((global::miniexcel.excelValueAttributes*)Module1.GetExcelCell(miniexcel, (uint)*xls_row, (uint)*xls_col), 104);
+						Module1.SetBorder((global::miniexcel.excelValueAttributes*)Module1.GetExcelCell(miniexcel, (uint)*xls_row, (uint)*xls_col), 104);
 					}
 					else if (column == lastColumn)
 					{
-						Module1.SetExcelCellBorder((global::miniexcel.excelValueAttributes*)Module1.GetExcelCell(miniexcel, (uint)*xls_row, (uint)(*xls_col + column)), 112);
+						Module1.SetBorder((global::miniexcel.excelValueAttributes*)Module1.GetExcelCell(miniexcel, (uint)*xls_row, (uint)(*xls_col + column)), 112);
 					}
 					else
 					{
-						Module1.SetExcelCellBorder((global::miniexcel.excelValueAttributes*)Module1.GetExcelCell(miniexcel, (uint)*xls_row, (uint)(*xls_col + column)), 96);
+						Module1.SetBorder((global::miniexcel.excelValueAttributes*)Module1.GetExcelCell(miniexcel, (uint)*xls_row, (uint)(*xls_col + column)), 96);
 					}
 				}
 				*xls_row += 1;
@@ -982,7 +1258,7 @@ namespace TpmsIDToPC
 					for (int column = 0; column < dataGridView.Columns.Count; column++)
 					{
 						sbyte* value = (sbyte*)Marshal.StringToHGlobalAnsi(dataGridView.Rows[row].Cells[column].FormattedValue.ToString()).ToPointer();
-						Module1.SetExcelCellText(Module1.GetExcelCell(miniexcel, (uint)(*xls_row + row), (uint)(*xls_col + column)), value);
+						Module1.SetCellText(Module1.GetExcelCell(miniexcel, (uint)(*xls_row + row), (uint)(*xls_col + column)), value);
 					}
 				}
 				*xls_row += dataGridView.Rows.Count + 1;
@@ -1316,6 +1592,21 @@ namespace TpmsIDToPC
 			{
 			}
 			return value;
+		}
+
+		private void deutschToolStripMenuItem_Click(object sender, EventArgs e)
+		{
+			setUiLanguage("de");
+		}
+
+		private void englishToolStripMenuItem_Click(object sender, EventArgs e)
+		{
+			setUiLanguage("en");
+		}
+
+		private void italianToolStripMenuItem_Click(object sender, EventArgs e)
+		{
+			setUiLanguage("it");
 		}
 
 		private void setUiLanguage(string lan)
