@@ -828,6 +828,23 @@ namespace TpmsIDToPC
 				int height = this.Height;
 				bitmap = new Bitmap(width, height);
 				this.DrawToBitmap(bitmap, new Rectangle(0, 0, width, height));
+				// Mono's DrawToBitmap paints the form alone, so each control is painted on top, at
+				// its place in the window.
+				using (Graphics graphics = Graphics.FromImage(bitmap))
+				{
+					foreach (Control control in this.Controls)
+					{
+						using (Bitmap part = new Bitmap(control.Width, control.Height))
+						using (Graphics partGraphics = Graphics.FromImage(part))
+						{
+							PaintEventArgs paint = new PaintEventArgs(partGraphics, new Rectangle(Point.Empty, control.Size));
+							InvokePaintBackground(control, paint);
+							InvokePaint(control, paint);
+							Point at = PointToScreen(control.Location);
+							graphics.DrawImage(part, at.X - Left, at.Y - Top);
+						}
+					}
+				}
 			}
 			catch (Exception ex)
 			{

@@ -221,6 +221,24 @@ internal static class Tests
 		return records;
 	}
 
+	/// <summary>
+	/// Text and grid lines are dark; the form's background alone has no dark pixel.
+	/// </summary>
+	static bool ShowsControls(Bitmap image)
+	{
+		for (int y = 0; y < image.Height; y += 2)
+		{
+			for (int x = 0; x < image.Width; x += 2)
+			{
+				if (image.GetPixel(x, y).GetBrightness() < 0.2f)
+				{
+					return true;
+				}
+			}
+		}
+		return false;
+	}
+
 	static void TestStartOpensDisconnectedWindowShapedLikeARecord()
 	{
 		using (Session session = new Session())
@@ -378,6 +396,7 @@ internal static class Tests
 			using (Image image = Image.FromFile(path))
 			{
 				Equal(session.Form.Size, image.Size, "image size");
+				Check(ShowsControls(new Bitmap(image)), "the tables are in the picture");
 			}
 		}
 	}
@@ -442,9 +461,7 @@ internal static class Tests
 			PreviewPageInfo[] pages = preview.GetPreviewPageInfo();
 			Equal(1, pages.Length, "pages");
 			Check(document.DefaultPageSettings.Landscape, "landscape");
-			Bitmap page = new Bitmap(pages[0].Image);
-			// The status strip's grey ends the snapshot; the page beyond it stays white.
-			Check(page.GetPixel(5, 5).ToArgb() != Color.White.ToArgb(), "the snapshot is on the page");
+			Check(ShowsControls(new Bitmap(pages[0].Image)), "the window is on the page");
 		}
 	}
 
