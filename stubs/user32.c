@@ -3,6 +3,7 @@
    Mono's X11 driver takes a posted message: a ClientMessage of type _SWF_PostMessageAtom with
    hwnd, message, wParam and lParam. */
 #include <X11/Xlib.h>
+#include <poll.h>
 #include <pthread.h>
 #include <stdint.h>
 #include <sys/inotify.h>
@@ -27,15 +28,28 @@ static void post_device_change(Display *display, Window window, long event)
 	XFlush(display);
 }
 
-/* Entries appear by rename and go by unlink; names starting with '.' are half-written ones. */
+/* Entries appear by rename and go by unlink; names starting with '.' are half-written ones. The
+   watch ends with the window, as the registration does on Windows. */
 static void *watch(void *recipient)
 {
 	Display *display = XOpenDisplay(NULL);
 	int watcher = inotify_init();
 	char events[4096] __attribute__((aligned(8)));
 	ssize_t length;
+	XEvent gone;
+	if (display == NULL)
+		return NULL;
+	XSelectInput(display, (Window)(uintptr_t)recipient, StructureNotifyMask);
+	XFlush(display);
 	inotify_add_watch(watcher, device_list_dir(), IN_CREATE | IN_MOVED_TO | IN_DELETE | IN_MOVED_FROM);
-	while (display != NULL && (length = read(watcher, events, sizeof(events))) > 0) {
+	struct pollfd sources[2] = {{watcher, POLLIN, 0}, {ConnectionNumber(display), POLLIN, 0}};
+	while (poll(sources, 2, -1) > 0) {
+		if (XCheckTypedWindowEvent(display, (Window)(uintptr_t)recipient, DestroyNotify, &gone))
+			break;
+		if (!(sources[0].revents & POLLIN))
+			continue;
+		if ((length = read(watcher, events, sizeof(events))) <= 0)
+			break;
 		for (char *p = events; p < events + length; p += sizeof(struct inotify_event) + ((struct inotify_event *)p)->len) {
 			struct inotify_event *event = (struct inotify_event *)p;
 			if (event->len == 0 || event->name[0] == '.')
@@ -44,6 +58,8 @@ static void *watch(void *recipient)
 				(event->mask & (IN_CREATE | IN_MOVED_TO)) ? DBT_DEVICEARRIVAL : DBT_DEVICEREMOVECOMPLETE);
 		}
 	}
+	close(watcher);
+	XCloseDisplay(display);
 	return NULL;
 }
 
