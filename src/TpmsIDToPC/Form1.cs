@@ -1680,6 +1680,10 @@ namespace TpmsIDToPC
 				Column18.HeaderText = getLanguagePackString("Column18.HeaderText");
 				Column19.HeaderText = getLanguagePackString("Column19.HeaderText");
 				Column20.HeaderText = getLanguagePackString("Column20.HeaderText");
+				// Mono's DataGridView does not repaint its headers when HeaderText changes.
+				dataGridView1.Invalidate();
+				dataGridView2.Invalidate();
+				dataGridView3.Invalidate();
 				toolStripStatusLabel_usbOn.Text = getLanguagePackString("Connect");
 				toolStripStatusLabel_usbOff.Text = getLanguagePackString("Disconnect");
 				toolStripStatusLabel_Datalog.Text = getLanguagePackString("Vehicle Selection:");
