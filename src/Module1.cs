@@ -393,17 +393,17 @@ internal partial class Module1
 	}
 
 	/// <summary>
-	/// Only the low two bits of v survive, stored at bits 5 and 6 of byte 9, and bits 0 to 4 are
-	/// kept. Example: v = 3 writes 0x60, and v = 5 stores 1.
+	/// Only the low two bits of v survive, stored at bits 6 and 7 of byte 9, above the format
+	/// index, whose bits 0 to 5 are kept. Example: v = 3 writes 0xC0, and v = 5 stores 1.
 	/// </summary>
 	internal unsafe static void SetFontIndex(miniexcel.excelValueAttributes* attributes, int v)
 	{
-		*(sbyte*)((nint)attributes + 9) = (sbyte)(v << 5 & 96 | *(sbyte*)((nint)attributes + 9) & 31);
+		*(sbyte*)((nint)attributes + 9) = (sbyte)(v << 6 & 192 | *(sbyte*)((nint)attributes + 9) & 63);
 	}
 
 	internal unsafe static int GetFontIndex(miniexcel.excelValueAttributes* attributes)
 	{
-		return *(sbyte*)((nint)attributes + 9) >> 5 & 3;
+		return *(sbyte*)((nint)attributes + 9) >> 6 & 3;
 	}
 
 	/// <summary>

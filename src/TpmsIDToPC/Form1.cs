@@ -816,11 +816,16 @@ namespace TpmsIDToPC
 		}
 
 		/// <summary>
-		/// Captures the form at its current size, borders included. Each call replaces the field
-		/// that Dispose releases. Returns null if capture failed, after showing the error.
+		/// Captures the form at its current size, borders included. Each call releases the previous
+		/// capture, which its caller has done with, and replaces the field that Dispose releases.
+		/// Returns null if capture failed, after showing the error.
 		/// </summary>
 		public Bitmap getBitmap()
 		{
+			if (bitmap != null)
+			{
+				bitmap.Dispose();
+			}
 			bitmap = null;
 			try
 			{
@@ -867,10 +872,9 @@ namespace TpmsIDToPC
 
 		public string getFilename()
 		{
-			filename = "";
 			try
 			{
-				if (filename.Equals(""))
+				if (string.IsNullOrEmpty(filename))
 				{
 					filename = "IDtoPC";
 				}
@@ -1093,6 +1097,7 @@ namespace TpmsIDToPC
 				{
 					sbyte* header = (sbyte*)Marshal.StringToHGlobalAnsi(dataGridView.Columns[column].HeaderText).ToPointer();
 					Module1.SetCellText(Module1.GetExcelCell(miniexcel, (uint)(*xls_row + column), (uint)*xls_col), header);
+					Marshal.FreeHGlobal((IntPtr)header);
 					Module1.SetAlignment((global::miniexcel.excelValueAttributes*)Module1.GetExcelCell(miniexcel, (uint)(*xls_row + column), (uint)*xls_col), 2);
 					if (column == 0)
 					{
@@ -1114,6 +1119,7 @@ namespace TpmsIDToPC
 					{
 						sbyte* value = (sbyte*)Marshal.StringToHGlobalAnsi(table[row, column]).ToPointer();
 						Module1.SetCellText(Module1.GetExcelCell(miniexcel, (uint)(*xls_row + column), (uint)(*xls_col + row)), value);
+						Marshal.FreeHGlobal((IntPtr)value);
 					}
 				}
 				*xls_row += table.GetLength(1) + 1;
@@ -1139,6 +1145,7 @@ namespace TpmsIDToPC
 				{
 					sbyte* header = (sbyte*)Marshal.StringToHGlobalAnsi(dataGridView.Columns[column].HeaderText).ToPointer();
 					Module1.SetCellText(Module1.GetExcelCell(miniexcel, (uint)*xls_row, (uint)(*xls_col + column)), header);
+					Marshal.FreeHGlobal((IntPtr)header);
 					Module1.SetAlignment((global::miniexcel.excelValueAttributes*)Module1.GetExcelCell(miniexcel, (uint)*xls_row, (uint)(*xls_col + column)), 2);
 					if (column == 0)
 					{
@@ -1160,6 +1167,7 @@ namespace TpmsIDToPC
 					{
 						sbyte* value = (sbyte*)Marshal.StringToHGlobalAnsi(table[row, column]).ToPointer();
 						Module1.SetCellText(Module1.GetExcelCell(miniexcel, (uint)(*xls_row + row), (uint)(*xls_col + column)), value);
+						Marshal.FreeHGlobal((IntPtr)value);
 					}
 				}
 				*xls_row -= 1;
@@ -1210,6 +1218,7 @@ namespace TpmsIDToPC
 				{
 					sbyte* header = (sbyte*)Marshal.StringToHGlobalAnsi(dataGridView.Columns[column].HeaderText).ToPointer();
 					Module1.SetCellText(Module1.GetExcelCell(miniexcel, (uint)(*xls_row + column), (uint)*xls_col), header);
+					Marshal.FreeHGlobal((IntPtr)header);
 					Module1.SetAlignment((global::miniexcel.excelValueAttributes*)Module1.GetExcelCell(miniexcel, (uint)(*xls_row + column), (uint)*xls_col), 2);
 					if (column == 0)
 					{
@@ -1231,6 +1240,7 @@ namespace TpmsIDToPC
 					{
 						sbyte* value = (sbyte*)Marshal.StringToHGlobalAnsi(dataGridView.Rows[row].Cells[column].FormattedValue.ToString()).ToPointer();
 						Module1.SetCellText(Module1.GetExcelCell(miniexcel, (uint)(*xls_row + column), (uint)(*xls_col + row)), value);
+						Marshal.FreeHGlobal((IntPtr)value);
 					}
 				}
 				*xls_row += dataGridView.Columns.Count + 1;
@@ -1255,6 +1265,7 @@ namespace TpmsIDToPC
 				{
 					sbyte* header = (sbyte*)Marshal.StringToHGlobalAnsi(dataGridView.Columns[column].HeaderText).ToPointer();
 					Module1.SetCellText(Module1.GetExcelCell(miniexcel, (uint)*xls_row, (uint)(*xls_col + column)), header);
+					Marshal.FreeHGlobal((IntPtr)header);
 					Module1.SetAlignment((global::miniexcel.excelValueAttributes*)Module1.GetExcelCell(miniexcel, (uint)*xls_row, (uint)(*xls_col + column)), 2);
 					if (column == 0)
 					{
@@ -1276,6 +1287,7 @@ namespace TpmsIDToPC
 					{
 						sbyte* value = (sbyte*)Marshal.StringToHGlobalAnsi(dataGridView.Rows[row].Cells[column].FormattedValue.ToString()).ToPointer();
 						Module1.SetCellText(Module1.GetExcelCell(miniexcel, (uint)(*xls_row + row), (uint)(*xls_col + column)), value);
+						Marshal.FreeHGlobal((IntPtr)value);
 					}
 				}
 				*xls_row += dataGridView.Rows.Count + 1;
@@ -1861,17 +1873,22 @@ namespace TpmsIDToPC
 
 			public bool IsFull()
 			{
-				return top == 40;
+				return top == records.Length - 1;
 			}
 
 			/// <summary>
-			/// Snapshots all three grids into the next record. serno is 1-based (top + 1), so the
-			/// first record is "1. name". The new menu entry becomes the drop-down's current text.
+			/// Snapshots all three grids into the next record, and a full log takes no more. serno
+			/// is 1-based (top + 1), so the first record is "1. name". The new menu entry becomes the
+			/// drop-down's current text.
 			/// </summary>
 			public void Push(Form1 outer_form1)
 			{
 				try
 				{
+					if (IsFull())
+					{
+						return;
+					}
 					top = top + 1;
 					records[top].serno = top + 1;
 					records[top].name = outer_form1.datalog_filename;

@@ -313,6 +313,27 @@ internal static class Tests
 			Equal("Sleep", wheels[4, 7], "field 7");
 			Equal("2026-12-02", Get<string[,]>(fiat, "table2")[0, 0], "date");
 			Equal("", Cell(form, "dataGridView1", 4, 2), "a spare without an ID shows no pressure");
+			// A log holds 40 records and takes no more; an error box, if any, is closed and counted.
+			int errors = 0;
+			System.Windows.Forms.Timer closer = new System.Windows.Forms.Timer();
+			closer.Interval = 50;
+			closer.Tick += (sender, e) =>
+			{
+				foreach (Form box in Application.OpenForms.Cast<Form>().Where(f => f.GetType().Name == "MessageBoxForm").ToList())
+				{
+					errors++;
+					box.Close();
+				}
+			};
+			closer.Start();
+			for (int push = 3; push <= 40; push++)
+			{
+				Call(Get<object>(form, "datalog"), "Push", form);
+			}
+			closer.Dispose();
+			Equal(0, errors, "error boxes");
+			Equal(40, Records(form), "records of a full log");
+			Equal(40, dropDown.DropDownItems.Count, "menu entries of a full log");
 		}
 	}
 
@@ -481,6 +502,13 @@ internal static class Tests
 		Equal(3, Module1.GetRow((miniexcel.excelValueAttributes*)cell), "row");
 		Equal(2, Module1.GetColumn((miniexcel.excelValueAttributes*)cell), "column");
 		Equal(0, Module1.GetCellType(Module1.GetExcelCell(&workbook, 0u, 0u)), "a cell never set is empty");
+		// Font and format indexes share byte 9 and keep each other.
+		miniexcel.excelValueAttributes* attributes = (miniexcel.excelValueAttributes*)cell;
+		Module1.SetFontIndex(attributes, 2);
+		Module1.SetFormatIndex(attributes, 33);
+		Equal(2, Module1.GetFontIndex(attributes), "font index after a format index");
+		Module1.SetFontIndex(attributes, 1);
+		Equal(33, Module1.GetFormatIndex(attributes), "format index after a font index");
 		Module1.ReleaseWorkbook(&workbook);
 		Check(*(void**)&workbook == null, "released");
 		Module1.ReleaseWorkbook(&workbook);
