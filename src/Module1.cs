@@ -16,7 +16,7 @@ internal partial class Module1
 
 	internal static uint UnknownUIntValue;
 
-	internal static int ZeroIntValue = 0;
+	internal static int DeviceFound = 0;
 
 	internal static uint ZeroUIntValueA = 0u;
 

@@ -528,8 +528,8 @@ namespace TpmsIDToPC
 		{
 			// The message payload is not inspected. Every qualifying event rescans for the device
 			// by VID/PID and stores 1 (found) or 0 (not found).
-			Module1.ZeroIntValue = TryToFindHIDDeviceFromVIDPID() ? 1 : 0;
-			if (Module1.ZeroIntValue == 1)
+			Module1.DeviceFound = TryToFindHIDDeviceFromVIDPID() ? 1 : 0;
+			if (Module1.DeviceFound == 1)
 			{
 				// Opening only when not already connected means repeated arrival events for
 				// unrelated devices leave an existing session alone.
