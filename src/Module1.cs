@@ -41,29 +41,29 @@ internal partial class Module1
 	/// With CharSet.Unicode and no exact spelling, these names bind to the W exports of setupapi.
 	/// </summary>
 	[DllImport("setupapi.dll", EntryPoint = "SetupDiGetDeviceInterfaceDetail", CharSet = CharSet.Unicode)]
-	public unsafe static extern int SetupDiGetDeviceInterfaceDetailUM(void* DeviceInfoSet, _SP_DEVICE_INTERFACE_DATA* DeviceInterfaceData, _SP_DEVICE_INTERFACE_DETAIL_DATA_W* DeviceInterfaceDetailData, uint DeviceInterfaceDetailDataSize, uint* RequiredSize, _SP_DEVINFO_DATA* DeviceInfoData);
+	public unsafe static extern int SetupDiGetDeviceInterfaceDetail(void* DeviceInfoSet, _SP_DEVICE_INTERFACE_DATA* DeviceInterfaceData, _SP_DEVICE_INTERFACE_DETAIL_DATA_W* DeviceInterfaceDetailData, uint DeviceInterfaceDetailDataSize, uint* RequiredSize, _SP_DEVINFO_DATA* DeviceInfoData);
 
 	[DllImport("setupapi.dll", EntryPoint = "SetupDiGetDeviceRegistryProperty", CharSet = CharSet.Unicode)]
-	public unsafe static extern int SetupDiGetDeviceRegistryPropertyUM(void* DeviceInfoSet, _SP_DEVINFO_DATA* DeviceInfoData, uint Property, uint* PropertyRegDataType, byte* PropertyBuffer, uint PropertyBufferSize, uint* RequiredSize);
+	public unsafe static extern int SetupDiGetDeviceRegistryProperty(void* DeviceInfoSet, _SP_DEVINFO_DATA* DeviceInfoData, uint Property, uint* PropertyRegDataType, byte* PropertyBuffer, uint PropertyBufferSize, uint* RequiredSize);
 
 	[DllImport("setupapi.dll", EntryPoint = "SetupDiEnumDeviceInfo", CharSet = CharSet.Unicode)]
-	public unsafe static extern int SetupDiEnumDeviceInfoUM(void* DeviceInfoSet, uint MemberIndex, _SP_DEVINFO_DATA* DeviceInfoData);
+	public unsafe static extern int SetupDiEnumDeviceInfo(void* DeviceInfoSet, uint MemberIndex, _SP_DEVINFO_DATA* DeviceInfoData);
 
 	[DllImport("setupapi.dll", EntryPoint = "SetupDiDestroyDeviceInfoList", CharSet = CharSet.Unicode)]
-	public unsafe static extern int SetupDiDestroyDeviceInfoListUM(void* DeviceInfoSet);
+	public unsafe static extern int SetupDiDestroyDeviceInfoList(void* DeviceInfoSet);
 
 	[DllImport("setupapi.dll", EntryPoint = "SetupDiEnumDeviceInterfaces", CharSet = CharSet.Unicode)]
-	public unsafe static extern int SetupDiEnumDeviceInterfacesUM(void* DeviceInfoSet, _SP_DEVINFO_DATA* DeviceInfoData, _GUID* InterfaceClassGuid, uint MemberIndex, _SP_DEVICE_INTERFACE_DATA* DeviceInterfaceData);
+	public unsafe static extern int SetupDiEnumDeviceInterfaces(void* DeviceInfoSet, _SP_DEVINFO_DATA* DeviceInfoData, _GUID* InterfaceClassGuid, uint MemberIndex, _SP_DEVICE_INTERFACE_DATA* DeviceInterfaceData);
 
 	/// <summary>
 	/// On failure this returns INVALID_HANDLE_VALUE (-1), not null. A valid set must be released
 	/// with SetupDiDestroyDeviceInfoList.
 	/// </summary>
 	[DllImport("setupapi.dll", EntryPoint = "SetupDiGetClassDevs", CharSet = CharSet.Unicode)]
-	public unsafe static extern void* SetupDiGetClassDevsUM(_GUID* ClassGuid, char* Enumerator, HWND__* hwndParent, uint Flags);
+	public unsafe static extern void* SetupDiGetClassDevs(_GUID* ClassGuid, char* Enumerator, HWND__* hwndParent, uint Flags);
 
 	[DllImport("user32.dll", EntryPoint = "RegisterDeviceNotification", CharSet = CharSet.Unicode)]
-	public unsafe static extern void* RegisterDeviceNotificationUM(void* hRecipient, void* NotificationFilter, uint Flags);
+	public unsafe static extern void* RegisterDeviceNotification(void* hRecipient, void* NotificationFilter, uint Flags);
 
 	[DllImport("MSVCR100.dll", EntryPoint = "_strdup", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
 	[SuppressUnmanagedCodeSecurity]

@@ -104,7 +104,7 @@ namespace TpmsIDToPC
 			filter[0] = 32;
 			filter[1] = 5;
 			*(_GUID*)(filter + 3) = Module1.DeviceClassGuid;
-			Module1.RegisterDeviceNotificationUM(Handle.ToPointer(), filter, 0u);
+			Module1.RegisterDeviceNotification(Handle.ToPointer(), filter, 0u);
 			// A tool plugged in before the start is found as on an arrival.
 			Message arrival = Message.Create(Handle, 0x0219, (IntPtr)0x8000, IntPtr.Zero);
 			MyCallBackOnWM_DEVICECHANGE(ref arrival);
@@ -579,7 +579,7 @@ namespace TpmsIDToPC
 			bool found = false;
 			_GUID classGuid = Module1.DeviceClassGuid;
 			// 0x12 is DIGCF_PRESENT | DIGCF_DEVICEINTERFACE.
-			void* deviceInfoSet = Module1.SetupDiGetClassDevsUM(&classGuid, null, null, 0x12u);
+			void* deviceInfoSet = Module1.SetupDiGetClassDevs(&classGuid, null, null, 0x12u);
 			if (deviceInfoSet == (void*)(-1))
 			{
 				return false;
@@ -592,24 +592,24 @@ namespace TpmsIDToPC
 			uint size = 0u;
 			fixed (char* toolId = toolHardwareId)
 			{
-				for (uint index = 0u; !found && Module1.SetupDiEnumDeviceInfoUM(deviceInfoSet, index, &deviceInfo) != 0; index++)
+				for (uint index = 0u; !found && Module1.SetupDiEnumDeviceInfo(deviceInfoSet, index, &deviceInfo) != 0; index++)
 				{
 					// SPDRP_HARDWAREID (1) is a UTF-16 multi-string, the most specific ID first.
-					if (Module1.SetupDiGetDeviceRegistryPropertyUM(deviceInfoSet, &deviceInfo, 1u, null, hardwareId, 512u, &size) == 0
+					if (Module1.SetupDiGetDeviceRegistryProperty(deviceInfoSet, &deviceInfo, 1u, null, hardwareId, 512u, &size) == 0
 						|| Module1.CompareWideStringBounded((char*)hardwareId, toolId, (uint)toolHardwareId.Length) != 0
-						|| Module1.SetupDiEnumDeviceInterfacesUM(deviceInfoSet, &deviceInfo, &classGuid, 0u, &interfaceData) == 0)
+						|| Module1.SetupDiEnumDeviceInterfaces(deviceInfoSet, &deviceInfo, &classGuid, 0u, &interfaceData) == 0)
 					{
 						continue;
 					}
 					// The first call only asks for the size of the detail data.
-					Module1.SetupDiGetDeviceInterfaceDetailUM(deviceInfoSet, &interfaceData, null, 0u, &size, null);
+					Module1.SetupDiGetDeviceInterfaceDetail(deviceInfoSet, &interfaceData, null, 0u, &size, null);
 					Module1.ReleaseMemory(Module1.DeviceDetailBuffer);
 					Module1.DeviceDetailBuffer = (_SP_DEVICE_INTERFACE_DETAIL_DATA_W*)Module1.@new(size);
 					Module1.DeviceDetailBuffer->cbSize = (uint)sizeof(_SP_DEVICE_INTERFACE_DETAIL_DATA_W);
-					found = Module1.SetupDiGetDeviceInterfaceDetailUM(deviceInfoSet, &interfaceData, Module1.DeviceDetailBuffer, size, null, null) != 0;
+					found = Module1.SetupDiGetDeviceInterfaceDetail(deviceInfoSet, &interfaceData, Module1.DeviceDetailBuffer, size, null, null) != 0;
 				}
 			}
-			Module1.SetupDiDestroyDeviceInfoListUM(deviceInfoSet);
+			Module1.SetupDiDestroyDeviceInfoList(deviceInfoSet);
 			return found;
 		}
 
