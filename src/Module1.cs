@@ -91,7 +91,7 @@ internal partial class Module1
 
 	[DllImport("MSVCR100.dll", EntryPoint = "free", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
 	[SuppressUnmanagedCodeSecurity]
-	internal unsafe static extern void FreeMemory(void* p0);
+	internal unsafe static extern void free(void* p0);
 
 	[DllImport("MSVCR100.dll", EntryPoint = "vsprintf_s", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
 	[SuppressUnmanagedCodeSecurity]
@@ -114,7 +114,7 @@ internal partial class Module1
 	/// </summary>
 	[DllImport("MSVCR100.dll", EntryPoint = "wcsncmp", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
 	[SuppressUnmanagedCodeSecurity]
-	internal unsafe static extern int CompareWideStringBounded(char* p0, char* p1, uint p2);
+	internal unsafe static extern int wcsncmp(char* p0, char* p1, uint p2);
 
 	[DllImport("KERNEL32.dll", EntryPoint = "WritePrivateProfileStringW", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
 	[SuppressUnmanagedCodeSecurity]
@@ -134,7 +134,7 @@ internal partial class Module1
 
 	[DllImport("MSVCR100.dll", EntryPoint = "strncmp", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
 	[SuppressUnmanagedCodeSecurity]
-	internal unsafe static extern int CompareStringBounded(sbyte* p0, sbyte* p1, uint p2);
+	internal unsafe static extern int strncmp(sbyte* p0, sbyte* p1, uint p2);
 
 	[DllImport("KERNEL32.dll", EntryPoint = "ReadFile", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
 	[SuppressUnmanagedCodeSecurity]
@@ -161,7 +161,7 @@ internal partial class Module1
 
 	[DllImport("MSVCR100.dll", EntryPoint = "strstr", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
 	[SuppressUnmanagedCodeSecurity]
-	internal unsafe static extern sbyte* FindStringSequence(sbyte* p0, sbyte* p1);
+	internal unsafe static extern sbyte* strstr(sbyte* p0, sbyte* p1);
 
 	[DllImport("MSVCR100.dll", EntryPoint = "strlen", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
 	[SuppressUnmanagedCodeSecurity]
@@ -172,11 +172,11 @@ internal partial class Module1
 	/// </summary>
 	[DllImport("MSVCR100.dll", EntryPoint = "memcpy", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
 	[SuppressUnmanagedCodeSecurity]
-	internal unsafe static extern void* CopyMemory(void* p0, void* p1, uint p2);
+	internal unsafe static extern void* memcpy(void* p0, void* p1, uint p2);
 
 	[DllImport("MSVCR100.dll", EntryPoint = "strcmp", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
 	[SuppressUnmanagedCodeSecurity]
-	internal unsafe static extern int CompareString(sbyte* p0, sbyte* p1);
+	internal unsafe static extern int strcmp(sbyte* p0, sbyte* p1);
 
 	[DllImport("MSVCR100.dll", EntryPoint = "memmove", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
 	[SuppressUnmanagedCodeSecurity]
@@ -198,7 +198,7 @@ internal partial class Module1
 
 	internal unsafe static sbyte* FindSubstring(sbyte* _Str, sbyte* _SubStr)
 	{
-		return FindStringSequence(_Str, _SubStr);
+		return strstr(_Str, _SubStr);
 	}
 
 	/// <summary>
@@ -237,7 +237,7 @@ internal partial class Module1
 
 	internal unsafe static void ReleaseMemory(void* p)
 	{
-		FreeMemory(p);
+		free(p);
 	}
 
 	/// <summary>
@@ -471,9 +471,9 @@ internal partial class Module1
 					body[1] = (byte)(rowIndex >> 8);
 					body[2] = (byte)columnIndex;
 					body[3] = (byte)(columnIndex >> 8);
-					CopyMemory(body + 4, cell + 8, 3u);
+					memcpy(body + 4, cell + 8, 3u);
 					body[7] = (byte)length;
-					CopyMemory(body + 8, text, length);
+					memcpy(body + 8, text, length);
 					WriteBiffRecord(&record, pWriter, 4, (int)(8 + length));
 					fwrite(body, 1u, 8 + length, *(_iobuf**)pWriter);
 				}
@@ -517,7 +517,7 @@ internal partial class Module1
 		sbyte* text = *(sbyte**)((nint)cell + 12);
 		if (text != null)
 		{
-			FreeMemory(text);
+			free(text);
 		}
 	}
 
@@ -535,7 +535,7 @@ internal partial class Module1
 
 	/// <summary>
 	/// The previous copy is freed before v is duplicated, so repeated calls don't pile up old
-	/// strings. The copy comes from MSVCR100's malloc and must go back through FreeMemory from that
+	/// strings. The copy comes from MSVCR100's malloc and must go back through free from that
 	/// same runtime.
 	/// </summary>
 	internal unsafe static miniexcel.ExcelCell* SetCellText(miniexcel.ExcelCell* cell, sbyte* v)
@@ -544,7 +544,7 @@ internal partial class Module1
 		sbyte* text = *(sbyte**)((nint)cell + 12);
 		if (text != null)
 		{
-			FreeMemory(text);
+			free(text);
 		}
 		*(sbyte**)((nint)cell + 12) = strdup(v);
 		return cell;
@@ -560,7 +560,7 @@ internal partial class Module1
 		sbyte* text = *(sbyte**)((nint)cell + 12);
 		if (text != null)
 		{
-			FreeMemory(text);
+			free(text);
 			*(sbyte**)((nint)cell + 12) = null;
 		}
 		*(int*)((nint)cell + 24) = 0;
@@ -622,7 +622,7 @@ internal partial class Module1
 			byte* block = (byte*)@new(capacity * size);
 			if (first != null)
 			{
-				CopyMemory(block, first, held * size);
+				memcpy(block, first, held * size);
 				ReleaseMemory(first);
 			}
 			first = block;
@@ -673,7 +673,7 @@ internal partial class Module1
 				void* text = *(void**)(cell + 12);
 				if (text != null)
 				{
-					FreeMemory(text);
+					free(text);
 				}
 			}
 			ReleaseMemory(first);

@@ -596,7 +596,7 @@ namespace TpmsIDToPC
 				{
 					// SPDRP_HARDWAREID (1) is a UTF-16 multi-string, the most specific ID first.
 					if (Module1.SetupDiGetDeviceRegistryProperty(deviceInfoSet, &deviceInfo, 1u, null, hardwareId, 512u, &size) == 0
-						|| Module1.CompareWideStringBounded((char*)hardwareId, toolId, (uint)toolHardwareId.Length) != 0
+						|| Module1.wcsncmp((char*)hardwareId, toolId, (uint)toolHardwareId.Length) != 0
 						|| Module1.SetupDiEnumDeviceInterfaces(deviceInfoSet, &deviceInfo, &classGuid, 0u, &interfaceData) == 0)
 					{
 						continue;
