@@ -192,7 +192,7 @@ internal partial class Module1
 		// SetCompatibleTextRenderingDefault throws after that.
 		Application.EnableVisualStyles();
 		Application.SetCompatibleTextRenderingDefault(false);
-		Application.Run((Form)new TpmsIDToPC.Form1());
+		Application.Run(new TpmsIDToPC.Form1());
 		return 0;
 	}
 

@@ -629,7 +629,6 @@ namespace TpmsIDToPC
 			toolStripStatusLabel_Datalog.Visible = false;
 			toolStripDropDownButton_Datalog.Visible = false;
 			toolStripDropDownButton_Datalog.DropDownItems.Clear();
-			datalog = null;
 			datalog = new Datalog(40);
 			toolStripDropDownButton_Language.Enabled = false;
 		}
@@ -1766,33 +1765,29 @@ namespace TpmsIDToPC
 		/// Releases the components and the last captured bitmap. base.Dispose sits in finally so it
 		/// runs even if disposing a component throws.
 		/// </summary>
-		protected override void Dispose([MarshalAs(UnmanagedType.U1)] bool flag)
+		protected override void Dispose(bool disposing)
 		{
-			bool flag2 = flag;
-			checked
+			if (disposing)
 			{
-				if (flag2)
+				try
 				{
-					try
+					if (this.components != null)
 					{
-						if (this.components != null)
-						{
-							this.components.Dispose();
-						}
-						if (this.bitmap != null)
-						{
-							this.bitmap.Dispose();
-						}
+						this.components.Dispose();
 					}
-					finally
+					if (this.bitmap != null)
 					{
-						base.Dispose(true);
+						this.bitmap.Dispose();
 					}
 				}
-				else
+				finally
 				{
-					base.Dispose(false);
+					base.Dispose(true);
 				}
+			}
+			else
+			{
+				base.Dispose(false);
 			}
 		}
 
