@@ -535,15 +535,14 @@ namespace TpmsIDToPC
 				// unrelated devices leave an existing session alone.
 				if (Module1.DeviceConnected == 0)
 				{
-					// Offset 4 skips the leading size field of the interface detail data, so the
-					// pointer lands on the wide-character device path. 0x40000000 asks for write
-					// access, share mode 3 allows shared read and write, and creation mode 3 opens
-					// an existing device.
-					Module1.WriteHandle = Module1.CreateFileW((char*)((byte*)Module1.DeviceDetailBuffer + 4), 0x40000000u, 3u, null, 3u, 0u, null);
+					// The wide-character device path follows the size field of the interface
+					// detail data. 0x40000000 asks for write access, share mode 3 allows shared
+					// read and write, and creation mode 3 opens an existing device.
+					Module1.WriteHandle = Module1.CreateFileW(&Module1.DeviceDetailBuffer->DevicePath, 0x40000000u, 3u, null, 3u, 0u, null);
 					// The error code is read straight after each open, before the next call can
 					// replace it.
 					Module1.WriteHandleError = (uint)Marshal.GetLastWin32Error();
-					Module1.ReadHandle = Module1.CreateFileW((char*)((byte*)Module1.DeviceDetailBuffer + 4), 0x80000000u, 3u, null, 3u, 0u, null);
+					Module1.ReadHandle = Module1.CreateFileW(&Module1.DeviceDetailBuffer->DevicePath, 0x80000000u, 3u, null, 3u, 0u, null);
 					Module1.ReadHandleError = (uint)Marshal.GetLastWin32Error();
 					// The device counts as attached only if both the write open and the read open
 					// reported no error.
